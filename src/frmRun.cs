@@ -275,6 +275,7 @@ namespace ELLATRA.WinService
         void ProcessBatchClose()
         {
             var pg = new PosLink();
+            pg.CommSetting = this.pg.CommSetting;
             var bg = new BatchRequest();
             bg.TransType = bg.ParseTransType("BATCHCLOSE");
             bg.Timestamp = "";
