@@ -32,10 +32,9 @@ namespace ELLATRA.WinService.Tests
 
         public void Dispose()
         {
-            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
-            {
-                form.Dispose();
-            }
+            // Mono's NotifyIcon ignores the container it is given, so the form does not dispose it;
+            // left to the finalizer, it fails at unload while its balloon tip is open.
+            ((NotifyIcon)Field(_form, "notifyEllatra")).Dispose();
             _form.Dispose();
             foreach (var process in _processes.Where(p => !p.HasExited))
             {
