@@ -33,6 +33,7 @@ namespace ELLATRA.WinService
             this.notifyEllatra = new System.Windows.Forms.NotifyIcon(this.components);
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.proSalonPOSServicesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.toolStripMenuItemStartSoftWare = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.toolStripMenuItemExit = new System.Windows.Forms.ToolStripMenuItem();
             this.timerBackup = new System.Windows.Forms.Timer(this.components);
@@ -53,6 +54,7 @@ namespace ELLATRA.WinService
             // 
             this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.proSalonPOSServicesToolStripMenuItem,
+            this.toolStripMenuItemStartSoftWare,
             this.toolStripSeparator1,
             this.toolStripMenuItemExit});
             this.contextMenuStrip1.Name = "contextMenuStrip1";
@@ -63,6 +65,13 @@ namespace ELLATRA.WinService
             this.proSalonPOSServicesToolStripMenuItem.Name = "proSalonPOSServicesToolStripMenuItem";
             this.proSalonPOSServicesToolStripMenuItem.Size = new System.Drawing.Size(188, 22);
             this.proSalonPOSServicesToolStripMenuItem.Text = "ProSalonPOS Services";
+            // 
+            // toolStripMenuItemStartSoftWare
+            // 
+            this.toolStripMenuItemStartSoftWare.Name = "toolStripMenuItemStartSoftWare";
+            this.toolStripMenuItemStartSoftWare.Size = new System.Drawing.Size(188, 22);
+            this.toolStripMenuItemStartSoftWare.Text = "Start Software";
+            this.toolStripMenuItemStartSoftWare.Click += new System.EventHandler(this.toolStripMenuItemStartSoftWare_Click);
             // 
             // toolStripSeparator1
             // 
@@ -125,6 +134,7 @@ namespace ELLATRA.WinService
         private System.Windows.Forms.Timer timerBackup;
         private System.Windows.Forms.PictureBox picLogo;
         private System.Windows.Forms.ToolStripMenuItem proSalonPOSServicesToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemStartSoftWare;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.Timer timerBatchClose;
     }

@@ -145,6 +145,19 @@ namespace ELLATRA.WinService.Tests
         }
 
         [Fact]
+        public void StartSoftware_StartsThePosProgram()
+        {
+            string posProgram = DirFile.GetRootPath("ELLATRASoft.exe");
+            Start();
+
+            ((ToolStripItem)Field(_form, "toolStripMenuItemStartSoftWare")).PerformClick();
+
+            Process started = null;
+            Assert.True(PumpUntil(() => (started = Process.GetProcesses().FirstOrDefault(p => CommandLine(p).Contains(posProgram))) != null, 10000));
+            _processes.Add(started);
+        }
+
+        [Fact]
         public void Exit_ClosesTheProgram()
         {
             Start();
@@ -204,6 +217,18 @@ namespace ELLATRA.WinService.Tests
             Assert.True(PumpUntil(() => { lock (lines) { return lines.Count > 0; } }, 10000));
             WriteCommSetting(int.Parse(lines[0].Split(':').Last()));
             return lines;
+        }
+
+        private static string CommandLine(Process process)
+        {
+            try
+            {
+                return File.ReadAllText("/proc/" + process.Id + "/cmdline");
+            }
+            catch (IOException)
+            {
+                return "";
+            }
         }
 
         private static void WriteCommSetting(int port)
