@@ -50,8 +50,7 @@ namespace ELLATRA.WinService
                         if (objRegValue != null)
                         {
                             //Found -> try remove key
-                            var newRegKey = Registry.CurrentUser.OpenSubKey(runKeyPath, true);
-                            newRegKey.DeleteValue(_appName + ".exe");
+                            regKey.DeleteValue(_appName + ".exe");
                         }
                     }
                     catch { }
@@ -60,7 +59,7 @@ namespace ELLATRA.WinService
                     var prmRegKey = Registry.CurrentUser.OpenSubKey(runKeyPath, true);
                     // Rewritten on every start so the Run entry points at the current executable
                     // path.
-                    prmRegKey.SetValue(_appName + ".exe", Application.ExecutablePath.ToString());
+                    prmRegKey.SetValue(_appName + ".exe", Application.ExecutablePath);
 
                     //Batch Close
                     using (var context = new TaiDataContext())
