@@ -191,7 +191,7 @@ namespace ELLATRA.WinService
             //CommSetting
             var objCommSetting = new CommSetting();
             //FileStream
-            FileStream fs = new FileStream("commsetting.ini", FileMode.OpenOrCreate);
+            FileStream fs = new FileStream(DirFile.GetRootPath("commsetting.ini"), FileMode.OpenOrCreate);
             StreamReader sr = new StreamReader(fs);
             string streamLine, key = "", value = "";
             int index;

@@ -26,6 +26,7 @@ namespace ELLATRA.WinService.Tests
         public FrmRunTests()
         {
             // The host's part: Windows always has the Run key, Mono's registry makes it on demand.
+            // At logon the program starts in another folder than its own.
             Registry.CurrentUser.CreateSubKey(RunKeyPath).Dispose();
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         }
@@ -126,7 +127,7 @@ namespace ELLATRA.WinService.Tests
         [Fact]
         public void LoadComm_TakesExactKeysSkipsEmptyValuesAndKeepsTheLastRepeat()
         {
-            File.WriteAllLines("commsetting.ini", new[] { "[PAX]", "CommType=TCP", "commtype=UART", "IP=", "PORT=10009", "PORT= 10010 ", "TIMEOUT=500" });
+            File.WriteAllLines(DirFile.GetRootPath("commsetting.ini"), new[] { "[PAX]", "CommType=TCP", "commtype=UART", "IP=", "PORT=10009", "PORT= 10010 ", "TIMEOUT=500" });
             Call(_form, "LoadComm");
 
             var setting = ((PosLink)Field(_form, "pg")).CommSetting;
@@ -233,7 +234,7 @@ namespace ELLATRA.WinService.Tests
 
         private static void WriteCommSetting(int port)
         {
-            File.WriteAllLines("commsetting.ini", new[] { "CommType=TCP", "IP=127.0.0.1", "PORT=" + port, "TIMEOUT=1000" });
+            File.WriteAllLines(DirFile.GetRootPath("commsetting.ini"), new[] { "CommType=TCP", "IP=127.0.0.1", "PORT=" + port, "TIMEOUT=1000" });
         }
 
         private static void SetCloseTime(string content)
