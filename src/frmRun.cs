@@ -69,8 +69,8 @@ namespace ELLATRA.WinService
                         var timeCloseOfDb = context.Configs.Where(i => i.Key.Equals("time_app_close") && i.Site.Equals("main") && i.Lang.Equals("vn")).Take(1).SingleOrDefault();
                         if (timeCloseOfDb != null && timeCloseOfDb.Content.HasValue())
                         {
-                            // The date part is always today, so the schedule covers only the day
-                            // the program was started.
+                            // The date part is today; the timer moves it on by a day once today's
+                            // batch close is done or its window has passed.
                             this.timeClose = string.Format("{0:dd/MM/yyyy}", DateTime.Today).ToDate(timeCloseOfDb.Content);
                             if (this.timeClose.HasValue)
                             {
@@ -150,8 +150,8 @@ namespace ELLATRA.WinService
             {
                 var now = DateTime.Now;
                 // Fires only when a tick lands within 20 seconds after timeClose. With the 1000 ms
-                // interval that gives about 20 chances. timeClose is set only in Load, so once the
-                // window passes nothing fires again until the program restarts.
+                // interval that gives about 20 chances. Once the window passes, timeClose moves to
+                // the next day.
                 if (this.timeClose.Value < now && now <= this.timeClose.Value.AddSeconds(20d))
                 {
                     // Stopped before the worker starts so later ticks inside the same 20-second
@@ -168,6 +168,8 @@ namespace ELLATRA.WinService
                             if(this.InitPOS())
                             {
                                 this.ProcessBatchClose();
+                                this.timeClose = this.timeClose.Value.AddDays(1);
+                                timerBatchClose.Start();
                             }
                             else
                             {
@@ -180,6 +182,10 @@ namespace ELLATRA.WinService
                     // Background so this thread never keeps the process alive after exit.
                     t.IsBackground = true;
                     t.Start();
+                }
+                else if (now > this.timeClose.Value.AddSeconds(20d))
+                {
+                    this.timeClose = this.timeClose.Value.AddDays(1);
                 }
             }
         }

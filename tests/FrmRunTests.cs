@@ -88,9 +88,22 @@ namespace ELLATRA.WinService.Tests
             SetCloseTime(DateTime.Now.AddMinutes(30).AddSeconds(2).ToString("HH:mm:ss"));
 
             Start();
+            var timeClose = (DateTime)Field(_form, "timeClose");
 
             Assert.Equal(new[] { "Complete", "BatchClose Request: OK" }, WaitForBalloon());
             Assert.Equal(new[] { "Request: INIT|UNKNOWN", "Request: BATCHCLOSE|||||||" }, requests.Skip(1));
+            Assert.Equal(timeClose.AddDays(1), Field(_form, "timeClose"));
+            Assert.True(((System.Windows.Forms.Timer)Field(_form, "timerBatchClose")).Enabled);
+        }
+
+        [Fact]
+        public void BatchClose_StartedAfterTheWindow_MovesToTheNextDay()
+        {
+            SetCloseTime(DateTime.Now.AddMinutes(30).AddSeconds(-30).ToString("HH:mm:ss"));
+            Start();
+            var timeClose = (DateTime)Field(_form, "timeClose");
+
+            Assert.True(PumpUntil(() => timeClose.AddDays(1).Equals(Field(_form, "timeClose")), 3000));
         }
 
         [Theory]
