@@ -44,22 +44,26 @@ namespace ELLATRA.WinService
 
                     try
                     {
-                        var regKey = Registry.CurrentUser.OpenSubKey(runKeyPath, true);
-                        var objRegValue = regKey.GetValue(_appName + ".exe");
-
-                        if (objRegValue != null)
+                        using (var regKey = Registry.CurrentUser.OpenSubKey(runKeyPath, true))
                         {
-                            //Found -> try remove key
-                            regKey.DeleteValue(_appName + ".exe");
+                            var objRegValue = regKey.GetValue(_appName + ".exe");
+
+                            if (objRegValue != null)
+                            {
+                                //Found -> try remove key
+                                regKey.DeleteValue(_appName + ".exe");
+                            }
                         }
                     }
                     catch { }
 
                     //Add key
-                    var prmRegKey = Registry.CurrentUser.OpenSubKey(runKeyPath, true);
-                    // Rewritten on every start so the Run entry points at the current executable
-                    // path.
-                    prmRegKey.SetValue(_appName + ".exe", Application.ExecutablePath);
+                    using (var prmRegKey = Registry.CurrentUser.OpenSubKey(runKeyPath, true))
+                    {
+                        // Rewritten on every start so the Run entry points at the current executable
+                        // path.
+                        prmRegKey.SetValue(_appName + ".exe", Application.ExecutablePath);
+                    }
 
                     //Batch Close
                     using (var context = new TaiDataContext())
