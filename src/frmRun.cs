@@ -187,7 +187,7 @@ namespace ELLATRA.WinService
                     t.IsBackground = true;
                     t.Start();
                 }
-                else if (now > this.timeClose.Value.AddSeconds(20d))
+                else if (this.timeClose.Value < now)
                 {
                     this.timeClose = this.timeClose.Value.AddDays(1);
                 }

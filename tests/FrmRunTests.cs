@@ -26,8 +26,8 @@ namespace ELLATRA.WinService.Tests
         public FrmRunTests()
         {
             // The host's part: Windows always has the Run key, Mono's registry makes it on demand.
-            // At logon the program starts in another folder than its own.
             Registry.CurrentUser.CreateSubKey(RunKeyPath).Dispose();
+            // At logon the program starts in another folder than its own.
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         }
 
